@@ -31,8 +31,9 @@ namespace ZalviMex
 
 		public NSRegCode()
 		{
-			// All indexing assumes exactly four characters, positions 0 to 3.
-			Text = "0000";
+			// All indexing assumes exactly four characters, positions 0 to 3. Set without drawing,
+			// so no window is made before the control has a parent.
+			base.Text = "0000";
 
 			bgBrush = new SolidBrush(Color.Black);
 			fgPen = new Pen(Color.White, 1);
@@ -116,6 +117,9 @@ namespace ZalviMex
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize (e);
+			// A window made before the parent has one is never shown inside it, so a resize
+			// before that only waits for OnPaint.
+			if (!IsHandleCreated) return;
 
 			Graphics g = this.CreateGraphics();
 

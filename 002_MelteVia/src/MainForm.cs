@@ -231,8 +231,8 @@ namespace MelteVia
 		{
 			this.SuspendLayout();
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
-			if (NSAbout.Platform != NSNok810.TWindowsScreenType.wsPocketPC &&
-				NSAbout.Platform != NSNok810.TWindowsScreenType.wsHandheldPC) 
+			if (NSAbout.Platform != NSAbout.Platforms.PocketPC &&
+				NSAbout.Platform != NSAbout.Platforms.SmartPhone) 
 			{
 				this.ClientSize = new System.Drawing.Size(240, 298);
 				this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
@@ -450,8 +450,8 @@ namespace MelteVia
 			// screen.
 			CurrentControl = -1;
 
-			if (NSAbout.Platform == NSNok810.TWindowsScreenType.wsPocketPC ||
-				NSAbout.Platform == NSNok810.TWindowsScreenType.wsHandheldPC)
+			if (NSAbout.Platform == NSAbout.Platforms.PocketPC ||
+				NSAbout.Platform == NSAbout.Platforms.SmartPhone)
 			{
 				if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width) 
 				{																
@@ -570,15 +570,15 @@ namespace MelteVia
 			switch (nsList.getCurrentItem())
 			{
 				case 0:
-					nsGameField.Init(NSGameField.GameMode.EasyGame);
+					nsGameField.Init(NSGameField.GameTypes.Smallest);
 					nothingToStart = true;
 					break;
 				case 1:
-					nsGameField.Init(NSGameField.GameMode.NormalGame);
+					nsGameField.Init(NSGameField.GameTypes.Small);
 					nothingToStart = true;
 					break;
 				case 2:
-					nsGameField.Init(NSGameField.GameMode.HardGame);
+					nsGameField.Init(NSGameField.GameTypes.Normal);
 					nothingToStart = true;
 					break;
 			}

@@ -38,6 +38,10 @@ namespace ZalviMex {
             webBrowser.Focus();
         } //------------------------------------------------------------
 
+        // The help page followed by the licence page, in the one browser.
+        public NSHelp(string help, string license) : this(help + license) {
+        } //------------------------------------------------------------
+
 
         //--------------------------- Public -------------------------
         public System.Windows.Forms.MainMenu LocalMenu { get { return MenuHelp; } }

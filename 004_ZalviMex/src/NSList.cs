@@ -20,9 +20,22 @@ namespace ZalviMex
         public Size size;
     }
 
+    public class ItemSelectedArgs : EventArgs
+    {
+        public int ItemNum;
+    }
+
 
     public class NSList : UserControl
     {
+        public class GameModes
+        {
+            public const int EasyGame = 0;
+            public const int NormalGame = 1;
+            public const int HardGame = 2;
+            public const int GameCount = 3;
+        }
+
         private Bitmap bmpList;
         private Bitmap bmpItem;
         private Bitmap bmpFreeSpace;
@@ -293,6 +306,12 @@ namespace ZalviMex
                 DrawList(ref gr);
                 gr.Dispose();
                 redraw = false;
+                if (CurrentItem >= 0 && CurrentItem < count && OnSelectItem != null)
+                {
+                    ItemSelectedArgs args = new ItemSelectedArgs();
+                    args.ItemNum = CurrentItem;
+                    OnSelectItem(this, args);
+                }
             }
         }
 
@@ -571,8 +590,11 @@ namespace ZalviMex
 
         public delegate void DrawEmptySpaceHandler(object sender, DrawEmptySpace e);
 
+        public delegate void ItemSelectedHandler(object sender, ItemSelectedArgs e);
+
         public event DrawListItemHandler	OnDrawListItem;
         public event DrawEmptySpaceHandler OnDrawEmptySpace;
+        public event ItemSelectedHandler OnSelectItem;
 
         protected virtual void OnDrawListItemInternal(ref Graphics g, int num, int width, int height, bool selected) 
         {
