@@ -88,7 +88,7 @@ public abstract class GameTest : IDisposable
         foreach (MenuItem m in menu.MenuItems)
         {
             if (m.Text == text) return m;
-            MenuItem sub = m.MenuItems.Count > 0 ? Item(m, text) : null;
+            MenuItem sub = Item(m, text);
             if (sub != null) return sub;
         }
         return null;
