@@ -156,6 +156,8 @@ public class JobTests : GameTest
         Assert.Equal(2, Get<int>(table, "gameType"));
         Menu("OK");
         Assert.Equal(Screens.List, Screen);
+        Menu("High score");
+        Assert.Equal("Normal", combo.Text);
     }
 
     [Fact]

@@ -611,6 +611,7 @@ namespace MelteVia
 				freeSpace.Height != e.size.Height || 
 				freeSpace.Width != e.size.Width)
 			{
+				if( freeSpace != null ) freeSpace.Dispose();
 				freeSpace = new Bitmap( e.size.Width, e.size.Height );
 				Graphics graphics = Graphics.FromImage( freeSpace );
 

@@ -642,6 +642,7 @@ namespace MelteVia
 			{
 				Graphics gr;
 			
+				if (freeSpace != null) freeSpace.Dispose();
 				freeSpace = new Bitmap(e.size.Width,e.size.Height);
 				gr = Graphics.FromImage(freeSpace);
 			

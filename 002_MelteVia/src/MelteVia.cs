@@ -192,6 +192,7 @@ namespace MelteVia
 		{
 			readScoreData();
 			gameType = gametype;
+			scoreCombo.SelectedIndex = gameType;
 			Invalidate();
 		}
 		#endregion PUBLIC_METHODS
@@ -355,6 +356,7 @@ namespace MelteVia
 			// The tiled background is rebuilt only when the size changes.
 			if ((freeSpace == null) || ((freeSpace.Height != ClientSize.Height) || (freeSpace.Width != ClientSize.Width)))
 			{
+				if (freeSpace != null) freeSpace.Dispose();
 				freeSpace = new Bitmap(ClientSize.Width, ClientSize.Height);
 				tGr = Graphics.FromImage(freeSpace);
 				// The extra tile covers a partial remainder. A width of 250 with 64-pixel tiles

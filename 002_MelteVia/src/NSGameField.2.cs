@@ -756,6 +756,8 @@ namespace MelteVia
 			// The tiled background is cached and rebuilt only when the control size changes.
 			if (!(drawPanel != null && drawPanel.Height == paintArea.Height && drawPanel.Width == paintArea.Width))
 			{
+				if (drawPanel != null) drawPanel.Dispose();
+				if (fullBackground != null) fullBackground.Dispose();
 				drawPanel = new Bitmap(paintArea.Width, paintArea.Height);
 				fullBackground = new Bitmap(paintArea.Width, paintArea.Height);
 				bg = Graphics.FromImage(fullBackground);

@@ -783,6 +783,8 @@ namespace MelteVia
 			
 			if ((drawPanel == null) || (drawPanel.Height != paintArea.Height) || (drawPanel.Width != paintArea.Width))
 			{
+				if (drawPanel != null) drawPanel.Dispose();
+				if (fullBackground != null) fullBackground.Dispose();
 				drawPanel = new Bitmap(paintArea.Width, paintArea.Height);
 				fullBackground = new Bitmap(paintArea.Width, paintArea.Height);
 

@@ -170,6 +170,7 @@ namespace MelteVia
 		{
 			readScoreData();
 			this.gameType=gametype;
+			scoreCombo.SelectedIndex=this.gameType;
 			this.Invalidate();
 		}
 
@@ -333,6 +334,7 @@ namespace MelteVia
 			if ((freeSpace==null) || (freeSpace.Height!=ClientSize.Height) || 
 				(freeSpace.Width!=ClientSize.Width))
 			{
+				if (freeSpace!=null) freeSpace.Dispose();
 				freeSpace=new Bitmap(ClientSize.Width,ClientSize.Height);
 				Graphics g=Graphics.FromImage(freeSpace);
 				// The +1 covers a partial last tile. For example, width 250 with 100-pixel tiles
