@@ -82,6 +82,11 @@ public class JobTests : GameTest
         NSList list = Get<NSList>(form, "nsList");
         int rowHeight = Get<int>(list, "eh");
         int[] cards = { 12, 20, 36 };
+        // A press on the last row released just below it selects no row past the last.
+        Mouse(list, "OnMouseDown", 50, 3 * rowHeight - 2);
+        Mouse(list, "OnMouseUp", 50, 3 * rowHeight + 1);
+        Assert.Equal(-1, list.getCurrentItem());
+        Assert.Equal(Screens.List, Screen);
         for (int row = 0; row < 3; row++)
         {
             int y = row * rowHeight + rowHeight / 2;

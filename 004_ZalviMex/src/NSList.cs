@@ -294,10 +294,12 @@ namespace ZalviMex
             mouseDown = false;
             redraw = false;
             nodown = false;
-            // A movement under 4 pixels counts as a click and selects the row under the pointer.
-            if (Math.Abs(mouseInitialDownY - e.Y) < 4)
+            // A movement under 4 pixels counts as a click and selects the row under the pointer;
+            // a click below the last row selects nothing.
+            int item = StartItem + (e.Y + StartItemOffset - headerHeight) / eh;
+            if (Math.Abs(mouseInitialDownY - e.Y) < 4 && item < count)
             {
-                CurrentItem = StartItem + (e.Y + StartItemOffset - headerHeight) / eh;
+                CurrentItem = item;
                 redraw = true;
             }
             if (redraw)
@@ -469,17 +471,13 @@ namespace ZalviMex
             else
                 srcRect.Width = paintArea.Width;
 
-            // The buffer is sized to the full paint area, but the reuse test compares its width
-            // with the row width, so with the scroll bar shown a new bitmap is created on every
-            // draw.
-            if (bmpList == null || bmpList.Height != paintArea.Height || bmpList.Width != srcRect.Width)
+            // The buffers are rebuilt only when the paint area or the row size changes.
+            if (bmpList == null || bmpList.Height != paintArea.Height || bmpList.Width != paintArea.Width)
             {
                 bmpList = new Bitmap(paintArea.Width, paintArea.Height);
             }
 
-            // Row bitmap is created srcRect.Width wide but checked against paintArea.Width; when
-            // the scroll bar is shown the widths differ and the bitmap is recreated each draw.
-            if (bmpItem == null || bmpItem.Height != eh || bmpItem.Width != paintArea.Width)
+            if (bmpItem == null || bmpItem.Height != eh || bmpItem.Width != srcRect.Width)
             {
                 bmpItem = new Bitmap(srcRect.Width, eh);
             }
@@ -498,10 +496,10 @@ namespace ZalviMex
 
             lg.FillRectangle(bg, paintArea);
 
-            // When the visible rows overrun the area and the selection is not near the end, the
-            // offset is recomputed from the overrun. Example: eh 20, 11 rows, offset 0, area 200
-            // gives 220 - 0 - 200 = 20.
-            if (!(CurrentItem == EndItem || CurrentItem > count - 3) && ((eh * ((EndItem - StartItem + 1)) - StartItemOffset) > (paintArea.Height - headerHeight)))
+            // When a row is selected, the visible rows overrun the area and the selection is not
+            // near the end, the offset is recomputed from the overrun. Example: eh 20, 11 rows,
+            // offset 0, area 200 gives 220 - 0 - 200 = 20.
+            if (!(CurrentItem == -1 || CurrentItem == EndItem || CurrentItem > count - 3) && ((eh * ((EndItem - StartItem + 1)) - StartItemOffset) > (paintArea.Height - headerHeight)))
             {
                 StartItemOffset = eh * (EndItem - StartItem + 1) - StartItemOffset - (paintArea.Height - headerHeight);
             }
@@ -510,9 +508,9 @@ namespace ZalviMex
             if (CurrentItem == 0)
                 StartItemOffset = 0;
 
-            // Rows start above the top by the offset, so the first row is partly hidden when
-            // StartItemOffset is positive.
-            listStartY = -StartItemOffset;
+            // Rows start below the header, raised by the offset, so the first row is partly hidden
+            // when StartItemOffset is positive.
+            listStartY = headerHeight - StartItemOffset;
             for (int i = StartItem, itY = listStartY; i <= EndItem; i++, itY += eh)
             {
                 bool selected;
@@ -531,8 +529,8 @@ namespace ZalviMex
             }
             if (scrollBar && paintArea.Height < FullHeight)
             {
-                // Scroll track height is the full area minus one pixel; listStartY +
-                // StartItemOffset is always 0.
+                // The scroll track starts below the header (listStartY + StartItemOffset) and is
+                // the full area high minus one pixel.
                 lg.FillRectangle(bg, paintArea.Width - scrollBarWidth, listStartY + StartItemOffset, 24, paintArea.Height - 1);
                 lg.DrawRectangle(workPen, paintArea.Width - scrollBarWidth, listStartY + StartItemOffset, 24,
                                  paintArea.Height - 1);
@@ -560,9 +558,9 @@ namespace ZalviMex
                 fg.Dispose();
                 
                 destRect.X = 0;
-                // Free space starts at FullHeight, which ignores headerHeight and scrolling; this
-                // is consistent only because the rows fit.
-                destRect.Y = FullHeight;
+                // Free space starts below the header and the rows; scrolling is ignored because
+                // the rows fit.
+                destRect.Y = headerHeight + FullHeight;
                 destRect.Width = bmpFreeSpace.Width;
                 destRect.Height = bmpFreeSpace.Height;
 
