@@ -449,7 +449,7 @@ namespace ZalviMex
 
 			AuthLabel.BringToFront();
 
-			NSLogoBox.Location = new Point(5,paintArea.Height-5-NSLogoBox.Size.Width);
+			NSLogoBox.Location = new Point(5,paintArea.Height-5-NSLogoBox.Size.Height);
 			NSCopyright.Size = new Size(paintArea.Width-10-NSLogoBox.Width,NSLogoBox.Size.Height);
 			NSCopyright.Location = new Point(10+NSLogoBox.Size.Width, NSLogoBox.Location.Y);
 			NSLink.Size = new Size(paintArea.Width-10-NSLogoBox.Size.Width, NSLogoBox.Size.Height/3);
@@ -474,8 +474,8 @@ namespace ZalviMex
 				PGMLogoBox.Location = new Point(5,5);
 				PGMName.Size = new Size(paintArea.Width-15-PGMLogoBox.Width,PGMLogoBox.Size.Height-3);
 				PGMName.Location = new Point(10+PGMLogoBox.Width, PGMLogoBox.Location.Y+3);
-				RegLabel.Size = new Size(paintArea.Width-10,NSLogoBox.Location.Y-RegLabel.Location.Y);
 				RegLabel.Location = new Point(5,PGMLogoBox.Location.Y+PGMLogoBox.Height+5);
+				RegLabel.Size = new Size(paintArea.Width-10,NSLogoBox.Location.Y-RegLabel.Location.Y);
 			} else
 			{
 				PGMName.Size = new Size(paintArea.Width-10,20);

@@ -283,6 +283,7 @@ namespace ZalviMex
 			// size changes.
 			if (drawPanel.Width != Size.Width + 1 || drawPanel.Height != Size.Height + 1)
 			{
+				drawPanel.Dispose();
 				drawPanel = new Bitmap(Size.Width + 1, Size.Height + 1);
 			}
 
