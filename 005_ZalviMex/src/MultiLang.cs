@@ -95,6 +95,7 @@ namespace ZalviMex
                         myStream2 = myAssembly.GetManifestResourceStream(NMSpace + ".lang." + line);
                         xmlDoc = new XmlDocument();
                         xmlDoc.Load(myStream2);
+                        myStream2.Close();
 
                         xmlIN = xmlDoc.DocumentElement;
                         // itemsCount keeps the child count of the first embedded file that loads.
@@ -109,6 +110,7 @@ namespace ZalviMex
                     catch
                     { }
                 }//while lines
+                sr.Close();
 
                 // -1 means no language is selected. GetLanguage returns an empty string until
                 // SetLanguage succeeds.
@@ -259,6 +261,7 @@ namespace ZalviMex
                             {
                                 myStream = myAssembly.GetManifestResourceStream(langList[nL].fullFileName);
                                 xmlDoc.Load(myStream);
+                                myStream.Close();
                             }
                             xmlIN = xmlDoc.DocumentElement;
 
