@@ -308,7 +308,7 @@ namespace ZalviMex
                 DrawList(ref gr);
                 gr.Dispose();
                 redraw = false;
-                if (CurrentItem >= 0 && CurrentItem < count && OnSelectItem != null)
+                if (CurrentItem >= 0 && OnSelectItem != null)
                 {
                     ItemSelectedArgs args = new ItemSelectedArgs();
                     args.ItemNum = CurrentItem;
