@@ -441,7 +441,7 @@ namespace MelteVia
 
 		protected override void OnLoad(EventArgs e)
 		{
-			int bottomSpaceSize = 0;
+			int itemHeight = 0;
 	
 			this.SuspendLayout();
 			
@@ -455,16 +455,16 @@ namespace MelteVia
 			{
 				if (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height > System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width) 
 				{																
-					bottomSpaceSize = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+					itemHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 				}
 				else
 				{
-					bottomSpaceSize = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+					itemHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
 				}
 				// A tenth of the longer side plus one, e.g. a 240x320 screen gives 320 / 10 + 1 =
 				// 33.
-				bottomSpaceSize /= 10;
-				bottomSpaceSize += 1;
+				itemHeight /= 10;
+				itemHeight += 1;
 			}
 			else
 			{
@@ -472,17 +472,17 @@ namespace MelteVia
 				// screen.
 				if ( this.Size.Height > this.Size.Width) 
 				{																
-					bottomSpaceSize = this.Size.Height;
+					itemHeight = this.Size.Height;
 				}
 				else
 				{
-					bottomSpaceSize = this.Size.Width;
+					itemHeight = this.Size.Width;
 				}
-				bottomSpaceSize /= 10;
-				bottomSpaceSize += 1;
+				itemHeight /= 10;
+				itemHeight += 1;
 			}
 
-			nsList.Init(bottomSpaceSize,NSList.GameModes.GameCount,NSList.GameModes.EasyGame,Color.LightGray,false,true);
+			nsList.Init(itemHeight,NSList.GameModes.GameCount,0,Color.LightGray,false,true);
 
 			int lastgamemode = NSOptions.getIntValue("gamemode");
 			nsList.setCurrentItem(lastgamemode);
@@ -564,26 +564,26 @@ namespace MelteVia
 
 		private void StartGame()
 		{
-			bool nothingToStart = false;
-			// Items 0, 1 and 2 map to easy, normal and hard. nothingToStart is set true exactly
-			// when a mode was initialised; any other index shows the list again.
+			bool gameInitialized = false;
+			// The easy, normal and hard items start their boards; any other index shows the list
+			// again.
 			switch (nsList.getCurrentItem())
 			{
-				case 0:
+				case NSList.GameModes.EasyGame:
 					nsGameField.Init(NSGameField.GameTypes.Smallest);
-					nothingToStart = true;
+					gameInitialized = true;
 					break;
-				case 1:
+				case NSList.GameModes.NormalGame:
 					nsGameField.Init(NSGameField.GameTypes.Small);
-					nothingToStart = true;
+					gameInitialized = true;
 					break;
-				case 2:
+				case NSList.GameModes.HardGame:
 					nsGameField.Init(NSGameField.GameTypes.Normal);
-					nothingToStart = true;
+					gameInitialized = true;
 					break;
 			}
 			
-			if (nothingToStart)
+			if (gameInitialized)
 			{
 				this.Menu = this.GM;
 				nsGameField.ForceResize();
@@ -679,15 +679,15 @@ namespace MelteVia
 				GraphicsUnit.Pixel,ia);
 
 			sStr = e.g.MeasureString(wantmore, font);
-			xStr = (float) ((e.size.Width-sStr.Width)/2);
+			xStr = (e.size.Width-sStr.Width)/2;
 			// The two text lines are centred as a pair: this one sits half a line above centre and
 			// the next half a line below.
-			yStr = (float) ((e.size.Height-sStr.Height)/2-sStr.Height/2);
+			yStr = (e.size.Height-sStr.Height)/2-sStr.Height/2;
 			e.g.DrawString(wantmore, font, blueBrush, xStr, yStr);
 		
 			sStr = e.g.MeasureString("www.obrolix.example", font);
-			xStr = (float) ((e.size.Width-sStr.Width)/2);
-			yStr = (float) ((e.size.Height-sStr.Height)/2+sStr.Height/2);
+			xStr = (e.size.Width-sStr.Width)/2;
+			yStr = (e.size.Height-sStr.Height)/2+sStr.Height/2;
 			e.g.DrawString("www.obrolix.example", font, blueBrush, xStr, yStr);
 		}
 
@@ -727,8 +727,8 @@ namespace MelteVia
 			}
 
 			sStr = e.g.MeasureString(strText, font);
-			xStr = (float) ((e.size.Width-sStr.Width)/2);
-			yStr = (float) ((e.size.Height-sStr.Height)/2);
+			xStr = (e.size.Width-sStr.Width)/2;
+			yStr = (e.size.Height-sStr.Height)/2;
 			e.g.DrawString(strText, font, sb, xStr, yStr);
 		}
 

@@ -202,7 +202,7 @@ namespace MelteVia
 
 			switch(GameType)
 			{
-				case GameTypes.Normal:	// NORMAL
+				case GameTypes.Normal:
 					if (this.ClientSize.Width < this.ClientSize.Height)
 					{
 						width = 6;
@@ -218,7 +218,7 @@ namespace MelteVia
 		
 					break;
 	
-				case GameTypes.Small:	// SMALLER
+				case GameTypes.Small:
 					if (this.ClientSize.Width < this.ClientSize.Height)
 					{
 						width = 5;
@@ -235,7 +235,7 @@ namespace MelteVia
 					}
 					break;
 
-				case GameTypes.Smallest:	// SMALL
+				case GameTypes.Smallest:
 					if (this.ClientSize.Width < this.ClientSize.Height)
 					{
 						width = 4;
@@ -251,7 +251,7 @@ namespace MelteVia
 
 					break;
 
-				case GameTypes.Demo:	// Demo
+				case GameTypes.Demo:
 					if (this.ClientSize.Width < this.ClientSize.Height)
 					{
 						width = 6;
@@ -562,7 +562,7 @@ namespace MelteVia
 			gameDuration.Interval = 1000;
 
 			// FIND SPECIAL PLATFORM
-			if (ZalviMex.NSAbout.Platform == 2)	// 2 Smartphone
+			if (ZalviMex.NSAbout.Platform == ZalviMex.NSAbout.Platforms.SmartPhone)
 			{
 				SmartPhonePlatform = true;
 			}
@@ -703,11 +703,11 @@ namespace MelteVia
 					{
 						Card c = (Card)cardsArray[cc];
 
-						// Screens wider than 320 on platforms 1 and 2 get a 2-pixel gap around
+						// Screens wider than 320 on a Pocket PC or Smartphone get a 2-pixel gap around
 						// each card instead of 1.
 						if (Screen.PrimaryScreen.Bounds.Width > 320)
 						{
-							if (ZalviMex.NSAbout.Platform == 1 || ZalviMex.NSAbout.Platform == 2)
+							if (ZalviMex.NSAbout.Platform == ZalviMex.NSAbout.Platforms.PocketPC || ZalviMex.NSAbout.Platform == ZalviMex.NSAbout.Platforms.SmartPhone)
 							{
 								c.destRect.X = offsetX + (k * sWidth) + 2;
 								c.destRect.Y = offsetY + (j * sWidth) + 2;
@@ -1053,17 +1053,17 @@ namespace MelteVia
 				// Time bonus
 				switch(GameType)
 				{
-					case GameTypes.Smallest:	// SMALL
+					case GameTypes.Smallest:
 						// The time bonus is rounded down to a multiple of 10. A Normal game in 120
 						// seconds gets 540000 / 120 = 4500. Demo games get no bonus.
 						FinalScore = 2*60*1000 / gameDurationSeconds /10 * 10;
 						break;
 	
-					case GameTypes.Small:	// SMALLER
+					case GameTypes.Small:
 						FinalScore = 5*60*1000 / gameDurationSeconds /10 * 10;
 						break;
 
-					case GameTypes.Normal:	// NORMAL
+					case GameTypes.Normal:
 						FinalScore = 9*60*1000 / gameDurationSeconds /10 * 10;
 						break;
 				}

@@ -202,9 +202,9 @@ namespace ZalviMex
             }//self try globally
             catch (Exception ex)
             {
-                // Any failure in Init is only shown to the user. If it happens before line 167,
-                // langList keeps whatever value it held before.
-                MessageBox.Show(ex.Message.ToString());
+                // Any failure in Init is only shown to the user. If it happens before the language
+                // list is rebuilt, langList keeps whatever value it held before.
+                MessageBox.Show(ex.Message);
             }
         
         }
