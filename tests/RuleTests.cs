@@ -6,7 +6,7 @@ using MelteVia;
 using Xunit;
 using ZalviMex;
 
-/// <summary>The rules that the jobs rest on.</summary>
+/// <summary>The rules that play rests on.</summary>
 public class RuleTests : GameTest
 {
     static TallaTix.HSElement Entry(string score)

@@ -8,8 +8,8 @@ using Xunit;
 using ZalviMex;
 using Screens = MelteVia.MainForm.NSControls;
 
-/// <summary>One test for each job a player does, from the program's start.</summary>
-public class JobTests : GameTest
+/// <summary>One test for each thing a player does, from the program's start.</summary>
+public class PlayerTests : GameTest
 {
     [Fact]
     public void StartOpensAboutOfUnregisteredCopyAndSavesEnglish()
